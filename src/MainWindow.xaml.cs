@@ -1,4 +1,3 @@
-using GenerativeAI.Core;
 using MySqlX.XDevAPI;
 using NAudio.Wave;
 using StoriesApplication.DAO;

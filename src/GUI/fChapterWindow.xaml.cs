@@ -3,7 +3,6 @@ using StoriesApplication.DAO;
 using StoriesApplication.DTO;
 using StoriesApplication.GUI.Children;
 using StoriesApplication.GUI.Message;
-using StoriesApplication.GUI.Shareds;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;

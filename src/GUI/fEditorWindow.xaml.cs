@@ -25,7 +25,6 @@ using GenerativeAI;
 using GenerativeAI.Types;
 using FontFamily = System.Windows.Media.FontFamily;
 using System.ClientModel;
-using GenerativeAI.Exceptions;
 using GenerativeAI;
 
 namespace StoriesApplication.GUI

@@ -1,7 +1,5 @@
 using StoriesApplication.DAO;
 using StoriesApplication.GUI.Message;
-using StoriesApplication.GUI.Others;
-using StoriesApplication.GUI.Story;
 using System;
 using System.Windows;
 using System.Windows.Controls;
