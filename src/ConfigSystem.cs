@@ -124,6 +124,7 @@ namespace StoriesApplication
                 PARAGRAPH_BOTTOM = _PARAGRAPH_BOTTOM,
                 WRITE_HOST = _WRITE_HOST,
                 MODEL_NAME = _MODEL_NAME,
+                API_KEY = _API_KEY,
                 CHATGPT_API_KEY = _CHATGPT_API_KEY,
                 CHATGPT_MODEL_NAME = _CHATGPT_MODEL_NAME
             }, jsonOptions);
@@ -158,6 +159,7 @@ namespace StoriesApplication
             _PARAGRAPH_BOTTOM = configs.PARAGRAPH_BOTTOM == 0 ? 22 : configs.PARAGRAPH_BOTTOM;
             _WRITE_HOST = configs.WRITE_HOST;
             _MODEL_NAME = configs.MODEL_NAME;
+            _API_KEY = configs.API_KEY;
             _CHATGPT_API_KEY = configs.CHATGPT_API_KEY;
             _CHATGPT_MODEL_NAME = configs.CHATGPT_MODEL_NAME;
 

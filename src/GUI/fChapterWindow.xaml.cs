@@ -574,9 +574,9 @@ namespace StoriesApplication.GUI
                     {
                         ChapterDetails.deleteChapter(selectedItem.Id);
                         Chapters.Delete(selectedItem.Id);
-                        // Story counters are updated by chapter id after the chapter row has
-                        // already been deleted.
-                        Stories.UpdateNumchapForDelete(selectedItem.Id);
+                        // The open story's chapter count is lowered after the chapter row has
+                        // been deleted.
+                        Stories.UpdateNumchapForDelete(ConfigSystem._STORY_ID);
                     });
                     _chapters.Remove(selectedItem);
                     // The local count is decremented instead of reloaded, and the selection jumps

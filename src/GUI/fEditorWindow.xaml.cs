@@ -1226,10 +1226,11 @@ namespace StoriesApplication.GUI
             {
                 lbStatus.Text = "Prev loading chapter...";
                 // An id of 0 means there is no chapter with that number, and the current chapter
-                // stays loaded.
-                ConfigSystem._CHAPTER_ID = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP - 1, ConfigSystem._STORY_ID);
-                if (ConfigSystem._CHAPTER_ID != 0)
+                // stays loaded and stays the one that is saved.
+                int id = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP - 1, ConfigSystem._STORY_ID);
+                if (id != 0)
                 {
+                    ConfigSystem._CHAPTER_ID = id;
                     first_load = false;
                     is_load = 1;
                     _NEW_MD5 = _OLD_MD5 = "";
@@ -1254,9 +1255,10 @@ namespace StoriesApplication.GUI
             try
             {
                 lbStatus.Text = "Next loading chapter...";
-                ConfigSystem._CHAPTER_ID = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP + 1, ConfigSystem._STORY_ID);
-                if (ConfigSystem._CHAPTER_ID != 0)
+                int id = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP + 1, ConfigSystem._STORY_ID);
+                if (id != 0)
                 {
+                    ConfigSystem._CHAPTER_ID = id;
                     first_load = false;
                     is_load = 1;
                     _NEW_MD5 = _OLD_MD5 = "";

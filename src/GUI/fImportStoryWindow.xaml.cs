@@ -124,12 +124,12 @@ namespace StoriesApplication.GUI
             new Thread(() =>
             {
                 // count drives the progress bar and advances for every chapter, failed or not.
-                // current_chapters starts at 1 and advances only on success, so after n successful
-                // chapters it holds n+1.
+                // current_chapters advances only on success, so after n successful chapters it
+                // holds n.
                 int count = 1;
                 int total_wk = 0;
                 int total_chapter = 0;
-                int current_chapters = 1;
+                int current_chapters = 0;
                 try
                 {
                     // Đọc nội dung từ file JSON và chuyển thành danh sách

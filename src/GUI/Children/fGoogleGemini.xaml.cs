@@ -41,7 +41,7 @@ namespace StoriesApplication.GUI.Children
             if (txbPrompt.Text.Length == 0)
                 txbPrompt.Text = "=> Dựa vào nội dung trên, viết lại cho mượt mà và tả cảnh hay hơn, văn phong tiên hiệp, bối cảnh tu tiên, viết ít nhất 3000 từ";
 
-            ConfigSystem._PROMPT = txbPrompt.Text;
+            ConfigSystem._PROMPT = ConfigSystem._CURRENT_PROMPT = txbPrompt.Text;
             // Closing with Ctrl+W skips this method, leaving the saved prompt and toggles
             // unchanged.
             Close();
