@@ -1,4 +1,4 @@
-using StoriesApplication;
+using StoriesApplication.DAO;
 using System;
 using System.IO;
 using System.Text.Json;
@@ -32,5 +32,21 @@ namespace StoriesApplication.Tests
 
         /// <summary>A name no other test run has used.</summary>
         public static string NewName(string prefix) => prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        /// <summary>Adds a story as the add-story dialog does and returns its id.</summary>
+        public static int NewStory(string prefix = "Story")
+        {
+            Stories.Insert(NewName(prefix));
+            return Stories.getNewId();
+        }
+
+        /// <summary>Adds chapters 1..N with these names, as the add-chapter dialog does at the end.</summary>
+        public static void AddChapters(int story_id, params string[] names)
+        {
+            for (int i = 0; i < names.Length; i++)
+            {
+                Chapters.Insert1(i + 1, names[i], story_id);
+            }
+        }
     }
 }
