@@ -57,8 +57,9 @@ namespace StoriesApplication.Tests
 
             Assert.Equal("1,002 words", ConfigSystem._STORY_WORD);
             Assert.Equal("1,002 words", Stories.getAll().Single(s => s.Id == ConfigSystem._STORY_ID).WordCount);
-            Assert.Equal("Chapter 2: Two", Chapters.getChapterById(ConfigSystem._STORY_ID).Select(c => $"{c.Numchap}: {c.Title}").First());
-            Assert.Equal("2 words", Chapters.getChapterById(ConfigSystem._STORY_ID).First().WordCount);
+            DTO_Chapters listed = Chapters.getChapterById(ConfigSystem._STORY_ID).First();
+            Assert.Equal("Chapter 2: Two", $"{listed.Numchap}: {listed.Title}");
+            Assert.Equal("2 words", listed.WordCount);
             Assert.Equal(24, Stories.getFontSize());
             DTO_ChapterDetails saved = ChapterDetails.getAllByChapterId(ConfigSystem._CHAPTER_ID).Single();
             Assert.Equal(text, ChapterDetails.getContentById(saved.Id));
