@@ -81,7 +81,7 @@ namespace StoriesApplication
 
         public static string _CLONE_PUSH_WEBSITE = "";
 
-        public static string _APP_HOST = "";
+        public static string _APP_HOST = DataProvider.CONECTION_STRING;
         public static string _WRITE_HOST = "";
 
         public static string _PROMPT = "";
@@ -113,7 +113,7 @@ namespace StoriesApplication
                 EDITOR_HEIGHT= _EDITOR_HEIGHT,
                 RESIZE_FORM= _RESIZE_FORM,
                 TEXT_ALIGNMENT = _TEXT_ALIGNMENT,
-                STR_CONNECTION = DataProvider.CONECTION_STRING,
+                STR_CONNECTION = _APP_HOST,
                 EDITOR_MARGIN = _EDITOR_MARGIN,
                 EDITOR_PADDING = _EDITOR_PADDING,
                 EDITOR_TIMESAVE = _EDITOR_TIMESAVE,

@@ -315,7 +315,6 @@ namespace StoriesApplication.GUI
                     // so they must be set before the editor is created.
                     ConfigSystem._CHAPTER_ID = selectedItem.Id;
                     ConfigSystem._CHAPTER_NUMCHAP = ConfigSystem.TryINT2(selectedItem.Numchap);
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT2(selectedItem.Numchap);
                     ConfigSystem._CHAPTER_NAME = selectedItem.Title;
                     // The row index is stored as well as the id, so other code can return to the
                     // same position.

@@ -1,3 +1,4 @@
+using StoriesApplication.DAO;
 using System.IO;
 using System.Text.Json;
 using Xunit;
@@ -35,16 +36,18 @@ namespace StoriesApplication.Tests
             ConfigSystem._FONT_SIZE = 26;
             ConfigSystem.THREAD_SLEEP = 5;
             ConfigSystem._PARAGRAPH_BOTTOM = 30;
-            DataProvider.CONECTION_STRING = "Server=127.0.0.1;Database=other";
-            ConfigSystem._WRITE_HOST = "Server=127.0.0.1;Database=site";
+            ConfigSystem._APP_HOST = "Server=127.0.0.1;Database=other";
             ConfigSystem._MODEL_NAME = "model";
             ConfigSystem._API_KEY = "gemini key";
             ConfigSystem._EDITOR_MARGIN = "1 2 3 4";
             ConfigSystem._EDITOR_PADDING = "5 6 7 8";
             ConfigSystem._EDITOR_TIMESAVE = 9;
             ConfigSystem._RESIZE_FORM = 1;
+            // A push or clone to the website just before, as F12 then Ctrl+S or F11 may follow one.
+            WriteStories.GetAll();
 
             ConfigSystem.SaveConfig();
+            Assert.Equal("Server=127.0.0.1;Database=other", JsonSerializer.Deserialize<ConfigApplication>(File.ReadAllText("app.cnf")).STR_CONNECTION);
             ConfigSystem._USER = ConfigSystem._WRITE_HOST = ConfigSystem._MODEL_NAME = ConfigSystem._API_KEY = "";
             ConfigSystem._FONT_SIZE = ConfigSystem.THREAD_SLEEP = ConfigSystem._PARAGRAPH_BOTTOM = ConfigSystem._EDITOR_TIMESAVE = ConfigSystem._RESIZE_FORM = 0;
             ConfigSystem.LoadConfig();
@@ -54,7 +57,7 @@ namespace StoriesApplication.Tests
             Assert.Equal(5, ConfigSystem.THREAD_SLEEP);
             Assert.Equal(30, ConfigSystem._PARAGRAPH_BOTTOM);
             Assert.Equal("Server=127.0.0.1;Database=other", ConfigSystem._APP_HOST);
-            Assert.Equal("Server=127.0.0.1;Database=site", ConfigSystem._WRITE_HOST);
+            Assert.Equal(LocalDatabase.WriteHost, ConfigSystem._WRITE_HOST);
             Assert.Equal("model", ConfigSystem._MODEL_NAME);
             Assert.Equal("gemini key", ConfigSystem._API_KEY);
             Assert.Equal(9, ConfigSystem._EDITOR_TIMESAVE);

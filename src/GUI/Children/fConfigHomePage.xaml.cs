@@ -21,7 +21,7 @@ namespace StoriesApplication.GUI.Children
             txbFontSize.Text = ConfigSystem._FONT_SIZE.ToString();
             txbThreadSleep.Text = ConfigSystem.THREAD_SLEEP.ToString();
             txbParagraphBottom.Text = ConfigSystem._PARAGRAPH_BOTTOM.ToString();
-            txbAppConnectionString.Text = DataProvider.CONECTION_STRING;
+            txbAppConnectionString.Text = ConfigSystem._APP_HOST;
             txbWriteConnectionString.Text = ConfigSystem._WRITE_HOST;
             // Caret goes to the end so typing continues the existing value instead of inserting
             // before it.
@@ -40,7 +40,7 @@ namespace StoriesApplication.GUI.Children
                 ConfigSystem._FONT_SIZE = int.Parse(txbFontSize.Text);
                 ConfigSystem.THREAD_SLEEP = int.Parse(txbThreadSleep.Text);
                 ConfigSystem._PARAGRAPH_BOTTOM = int.Parse(txbParagraphBottom.Text);
-                DataProvider.CONECTION_STRING = txbAppConnectionString.Text;
+                ConfigSystem._APP_HOST = txbAppConnectionString.Text;
                 ConfigSystem._WRITE_HOST = txbWriteConnectionString.Text;
                 System.Windows.Controls.ComboBoxItem item = cmbModelAI.SelectedItem as System.Windows.Controls.ComboBoxItem;
                 // With no model selected the previous model name is kept rather than cleared.
