@@ -106,7 +106,7 @@ namespace StoriesApplication
             string jsonContent = JsonSerializer.Serialize(new ConfigApplication
             {
                 USER = _USER,
-                PASS = _PASS,
+                PASS = ProtectText(_PASS),
                 IS_SCROLL = _IS_SCROLL,
                 FONT_SIZE = _FONT_SIZE,
                 EDITOR_WIDTH = _EDITOR_WIDTH,
@@ -142,7 +142,7 @@ namespace StoriesApplication
             string jsonContent = File.ReadAllText("app.cnf");
             ConfigApplication configs = JsonSerializer.Deserialize<ConfigApplication>(jsonContent);
             _USER = configs.USER;
-            _PASS = configs.PASS;
+            _PASS = UnprotectText(configs.PASS);
             _IS_SCROLL = configs.IS_SCROLL;
             _FONT_SIZE = configs.FONT_SIZE;
             _EDITOR_WIDTH = configs.EDITOR_WIDTH;
@@ -179,6 +179,25 @@ namespace StoriesApplication
             _APP_HOST = configs.STR_CONNECTION;
 
             DataProvider.CONECTION_STRING = _APP_HOST;
+        }
+
+        // The password is kept in app.cnf encrypted for the current Windows user, in base64.
+        public static string ProtectText(string text)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text ?? ""), null, DataProtectionScope.CurrentUser));
+        }
+
+        public static string UnprotectText(string text)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser));
+            }
+            catch
+            {
+                // An app.cnf written before the password was encrypted holds it as typed.
+                return text ?? "";
+            }
         }
 
         public static string IncrementVersion(string version)
@@ -514,7 +533,7 @@ namespace StoriesApplication
                 Margin = new Thickness(0),
                 FontFamily = new FontFamily("Noto Serif"),
                 FontSize = 21,
-                Foreground = Brushes.WhiteSmoke
+                Foreground = Brushes.Black
             };
 
             string[] lines = plainText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
@@ -643,13 +662,13 @@ namespace StoriesApplication
             {
                 if (block is Paragraph paragraph)
                 {
+                    // One line a paragraph; a line break inside it starts a new line.
                     foreach (Inline inline in paragraph.Inlines)
                     {
-                        if (inline is Run run)
-                        {
-                            plainText.AppendLine(run.Text);
-                        }
+                        if (inline is LineBreak) plainText.AppendLine();
+                        else plainText.Append(new TextRange(inline.ContentStart, inline.ContentEnd).Text);
                     }
+                    if (paragraph.Inlines.Count > 0) plainText.AppendLine();
                 }
 
                 else if (block is Section section)

@@ -13,11 +13,12 @@ namespace StoriesApplication
         public static DataTable ExecuteQuery(string query, object[] parameter = null)
         {
 
-            MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
+            // Disposed when the method ends, so a query that throws still closes the connection.
+            using MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
 
             connection.Open();
 
-            MySqlCommand command = new MySqlCommand(query, connection);
+            using MySqlCommand command = new MySqlCommand(query, connection);
 
             if (parameter != null)
             {
@@ -57,11 +58,12 @@ namespace StoriesApplication
         {
 
 
-            MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
+            // Disposed when the method ends, so a query that throws still closes the connection.
+            using MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
 
             connection.Open();
 
-            MySqlCommand command = new MySqlCommand(query, connection);
+            using MySqlCommand command = new MySqlCommand(query, connection);
 
             if (parameter != null)
             {
@@ -92,12 +94,13 @@ namespace StoriesApplication
 
         public static int ExecuteScalar(string query)
         {
-            MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
+            // Disposed when the method ends, so a query that throws still closes the connection.
+            using MySqlConnection connection = new MySqlConnection(CONECTION_STRING);
             connection.Open();
 
             int data = 0;
 
-            MySqlCommand command = new MySqlCommand(query, connection);
+            using MySqlCommand command = new MySqlCommand(query, connection);
 
             data = (int)command.ExecuteScalar();
 

@@ -52,11 +52,11 @@ namespace StoriesApplication
                 using (var memoryStream = new MemoryStream(soundBytes))
                 using (var waveFileReader = new WaveFileReader(memoryStream))
                 {
-                    // The header is parsed only to get the WaveFormat; the raw stream then wraps
-                    // the whole file, header bytes included, so playback starts at byte 0 of the
-                    // file rather than at the first sample. The readers can be disposed because
-                    // the raw stream holds soundBytes, not memoryStream.
-                    waveStream = new RawSourceWaveStream(soundBytes, 0, soundBytes.Length, waveFileReader.WaveFormat);
+                    // The raw stream holds only the samples of the data chunk, copied out of the
+                    // reader, so the header is not played and the readers can be disposed.
+                    byte[] samples = new byte[waveFileReader.Length];
+                    waveFileReader.Read(samples, 0, samples.Length);
+                    waveStream = new RawSourceWaveStream(samples, 0, samples.Length, waveFileReader.WaveFormat);
                 }
 
                 waveOut = new WaveOutEvent();

@@ -126,7 +126,8 @@ namespace StoriesApplication.DAO
             DataTable data = DataProvider.ExecuteQuery(query, null);
             if (data.Rows.Count > 0)
             {
-                return int.Parse(data.Rows[0][0].ToString());
+                // MAX gives NULL on an empty table, read as 0.
+                return ConfigSystem.ConvertStringToInt(data.Rows[0][0].ToString());
             }
             return 0;
         }

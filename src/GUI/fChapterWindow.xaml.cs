@@ -45,15 +45,18 @@ namespace StoriesApplication.GUI
                     throw new FileNotFoundException("fx.wav not found in output directory.");
                 }
 
-                // The bytes are read once and reused for every playback. The WaveFileReader only
-                // supplies the WaveFormat for the raw stream and is disposed straight after.
+                // The bytes are read once and reused for every playback. The WaveFileReader
+                // supplies the samples and the WaveFormat for the raw stream and is disposed
+                // straight after.
                 soundBytes = File.ReadAllBytes(wavPath);
                 using (var ms = new MemoryStream(soundBytes))
                 using (var reader = new WaveFileReader(ms))
                 {
-                    // The raw stream covers the whole file, header included, so playback starts at
-                    // offset 0 and not at the data chunk.
-                    waveStream = new RawSourceWaveStream(soundBytes, 0, soundBytes.Length, reader.WaveFormat);
+                    // The raw stream holds only the samples of the data chunk, so the header is not
+                    // played.
+                    byte[] samples = new byte[reader.Length];
+                    reader.Read(samples, 0, samples.Length);
+                    waveStream = new RawSourceWaveStream(samples, 0, samples.Length, reader.WaveFormat);
                 }
 
                 waveOut = new WaveOutEvent();
@@ -100,8 +103,8 @@ namespace StoriesApplication.GUI
                 // The database calls run off the UI thread. Execution comes back to the UI thread
                 // after each await, so _chapters and the controls can be touched below.
                 var chapters = await Task.Run(() => Chapters.getChapterById(ConfigSystem._STORY_ID));
-                // The index of the row to reselect after loading. It is used directly as an index
-                // into _chapters.
+                // The index of the row to reselect after loading, used as an index into _chapters
+                // when it is below the row count.
                 int height = await Task.Run(() => Stories.getHeight());
                 int raw = 0, temp = 0, complete = 0;
                 var total = chapters.Count;
@@ -128,11 +131,10 @@ namespace StoriesApplication.GUI
 
                 UpdateUI(raw, temp, complete);
 
-                if (_chapters.Count > 0)
+                if (_chapters.Count > height)
                 {
-                    // Only guarded against an empty list. A height greater than or equal to the
-                    // row count makes the indexer below throw, and that exception ends up in the
-                    // catch.
+                    // A stored index past the last row, e.g. after chapters were deleted or
+                    // another story was opened, selects nothing.
                     dgvMain.SelectedIndex = height;
                     dgvMain.ScrollIntoView(_chapters[height]);
                 }
@@ -219,8 +221,9 @@ namespace StoriesApplication.GUI
                     int id = int.Parse(chapters.Rows[count - 1]["id"].ToString());
 
                     bool success = false;
-                    // Each update is retried until it succeeds, with no limit. A failure that
-                    // keeps happening keeps the loop, and the overlay, running.
+                    int attempts = 0;
+                    // Each update is tried up to three times; the third failure goes to the catch
+                    // below.
                     while (!success)
                     {
                         try
@@ -230,7 +233,7 @@ namespace StoriesApplication.GUI
                             await Task.Run(() => Chapters.UpdateNumchap(count, id));
                             success = true;
                         }
-                        catch
+                        catch when (++attempts < 3)
                         {
                             await Task.Delay(ConfigSystem.THREAD_SLEEP);
                         }
@@ -240,12 +243,13 @@ namespace StoriesApplication.GUI
                     await Task.Delay(ConfigSystem.THREAD_SLEEP);
                 }
 
-                // Reloads to show the new numbers. LoadChaptersAsync also hides the overlay, which
-                // is why this method has no finally of its own.
+                // Reloads to show the new numbers. LoadChaptersAsync also hides the overlay; the
+                // catch hides it when the reload is not reached.
                 await LoadChaptersAsync();
             }
             catch (Exception ex)
             {
+                ShowLoading(false);
                 await Dispatcher.InvokeAsync(() => fMessageOk.Show(this, ex.Message));
             }
         }

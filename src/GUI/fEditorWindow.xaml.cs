@@ -54,6 +54,8 @@ namespace StoriesApplication.GUI
         private DateTime lastTextUpdate = DateTime.MinValue;
         private int cachedWordCount = 0;
         private bool isTypingActive = false;
+        private bool closingSaved = false;
+        private Task configLoaded;
 
         // Gemini AI
         private string ApiKey = ConfigSystem._API_KEY;
@@ -61,7 +63,7 @@ namespace StoriesApplication.GUI
         public fEditorWindow()
         {
             InitializeComponent();
-            LoadConfig();
+            configLoaded = LoadConfig();
             InitAutoSave();
             InitCountdownTimer();
             InitializeGeminiModel();
@@ -124,13 +126,15 @@ namespace StoriesApplication.GUI
             }
             else
             {
-                lbStatus.Text = $"Autosave in {timeUntilSave.Seconds} seconds";
+                lbStatus.Text = $"Autosave in {(int)timeUntilSave.TotalSeconds} seconds";
             }
         }
 
         private async void TextChangedDebounceTimer_Tick(object sender, EventArgs e)
         {
             textChangedDebounceTimer.Stop();
+            // Typing has paused, so the autosave timer may save again.
+            isTypingActive = false;
             try
             {
                 // Chỉ tính số từ trong ContentStart đến ContentEnd
@@ -343,7 +347,7 @@ namespace StoriesApplication.GUI
             ConfigSystem.SaveConfig();
         }
 
-        private async void LoadConfig()
+        private async Task LoadConfig()
         {
             Width = ConfigSystem._EDITOR_WIDTH; Height = ConfigSystem._EDITOR_HEIGHT;
             // The font size from the database overrides the value in the config file.
@@ -352,10 +356,11 @@ namespace StoriesApplication.GUI
             ResizeMode = ConfigSystem._RESIZE_FORM == 1 ? ResizeMode.CanResize : ResizeMode.NoResize;
             myScrollBar.VerticalScrollBarVisibility = ConfigSystem._IS_SCROLL == 1 ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
             SetFontSizeComboBox();
+            // The alignment goes on the new document that LoadMargin puts in place.
+            LoadMargin();
             ApplyTextAlignment(ConfigSystem._TEXT_ALIGNMENT);
             rtxbMain.Margin = new Thickness(ConfigSystem._MLEFT, ConfigSystem._MTOP, ConfigSystem._MRIGHT, ConfigSystem._MBOTTOM);
             rtxbMain.Padding = new Thickness(ConfigSystem._PLEFT, ConfigSystem._PTOP, ConfigSystem._PRIGHT, ConfigSystem._PBOTTOM);
-            LoadMargin();
         }
 
         private void ApplyTextAlignment(string alignment)
@@ -413,6 +418,7 @@ namespace StoriesApplication.GUI
                     break;
                 case Key.F5:
                     first_load = false;
+                    await SaveChapterAsync();
                     await LoadChapterAsync();
                     e.Handled = true;
                     break;
@@ -431,9 +437,10 @@ namespace StoriesApplication.GUI
                         };
                         bool? result = childWindow.ShowDialog();
 
-                        // Only model names that do not contain "gpt" are sent to Gemini; for other
+                        // Nothing is generated when the dialog was closed without sending. Only
+                        // model names that do not contain "gpt" are sent to Gemini; for other
                         // names nothing is generated here.
-                        if (!ConfigSystem._MODEL_NAME.Contains("gpt"))
+                        if (result == true && !ConfigSystem._MODEL_NAME.Contains("gpt"))
                         {
                             if (ConfigSystem._IS_CURRENT_DATA)
                             {
@@ -684,6 +691,8 @@ namespace StoriesApplication.GUI
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // The chapter goes into the blank document that LoadConfig puts in place, not under it.
+            await configLoaded;
             await LoadChapterAsync();
         }
 
@@ -750,6 +759,7 @@ namespace StoriesApplication.GUI
                 await Dispatcher.InvokeAsync(() =>
                 {
                     lbStatus.Text = "Loading error";
+                    isLoading = false;
                     fMessageOk.Show(this, ex.Message);
                     autoSaveDispatcherTimer.IsEnabled = true;
                     rtxbMain.TextChanged += rtxbMain_TextChanged;
@@ -781,6 +791,9 @@ namespace StoriesApplication.GUI
                     // count. Edits made within the last 300 ms may not be reflected in it yet.
                     wordcount = cachedWordCount; // Dùng cachedWordCount
                     height = myScrollBar.VerticalOffset;
+                    // Cleared with the text read, so edits made while the database save runs
+                    // mark the chapter dirty again.
+                    isDirty = false;
                 }, DispatcherPriority.Background);
 
                 // The database calls run off the UI thread in this order: chapter content first,
@@ -798,7 +811,6 @@ namespace StoriesApplication.GUI
 
                 await Dispatcher.InvokeAsync(() =>
                 {
-                    isDirty = false;
                     lbStatus.Text = "Saved at " + DateTime.Now.ToString("HH:mm:ss");
                     // Removing the "*" that the text handler appends marks the title as saved.
                     lbTitle.Text = lbTitle.Text.Replace("*", string.Empty);
@@ -814,6 +826,7 @@ namespace StoriesApplication.GUI
                 await Dispatcher.InvokeAsync(() =>
                 {
                     lbStatus.Text = "Saving error";
+                    isDirty = true;
                     fMessageOk.Show(this, ex.Message);
                 }, DispatcherPriority.Background);
             }
@@ -828,9 +841,9 @@ namespace StoriesApplication.GUI
                 TextRange textRange = new TextRange(rtxbMain.Document.ContentStart, rtxbMain.Document.ContentEnd);
                 if (!rtxbMain.Selection.IsEmpty)
                 {
-                    // Both branches apply the size to the whole document. Only the empty-selection
-                    // branch also makes it the saved default.
-                    textRange.ApplyPropertyValue(TextElement.FontSizeProperty, fontSize);
+                    // A selection gets the size alone; with none the whole document gets it and it
+                    // becomes the saved default.
+                    rtxbMain.Selection.ApplyPropertyValue(TextElement.FontSizeProperty, fontSize);
                 }
                 else
                 {
@@ -877,7 +890,7 @@ namespace StoriesApplication.GUI
                 {
                     timeUntilSave = autoSaveDelay;
                     countdownTimer.Start();
-                    lbStatus.Text = $"Autosave in {timeUntilSave.Seconds} seconds";
+                    lbStatus.Text = $"Autosave in {(int)timeUntilSave.TotalSeconds} seconds";
                 }
 
                 isTypingActive = true;
@@ -1021,6 +1034,8 @@ namespace StoriesApplication.GUI
 
         private async void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
+            // Unsaved edits are saved to the chapter being left.
+            await SaveChapterAsync();
             ConfigSystem._FORM_WIDTH = this.Width;
             ConfigSystem._FORM_HEIGHT = this.Height;
             fAddNewChapter childWindow = new fAddNewChapter
@@ -1053,9 +1068,14 @@ namespace StoriesApplication.GUI
 
         private async void Window_Closing(object sender, CancelEventArgs e)
         {
-            // The window settings are stored before the chapter save is awaited.
+            // The window settings are stored before the chapter save is awaited. With unsaved
+            // edits the close waits for the save, then closes again.
             SaveConfig();
+            if (!isDirty || closingSaved) return;
+            e.Cancel = true;
+            closingSaved = true;
             await SaveChapterAsync();
+            Close();
         }
 
         private void btnCopyContent_Click(object sender, RoutedEventArgs e)
@@ -1167,7 +1187,10 @@ namespace StoriesApplication.GUI
 
             if (ConfigSystem._CHANGE_DATA)
             {
-                LoadConfig();
+                // Unsaved edits are saved before LoadConfig puts a blank document in place; it is
+                // awaited, so that happens before the chapter is reloaded.
+                await SaveChapterAsync();
+                await LoadConfig();
                 autoSaveDelay = TimeSpan.FromSeconds(ConfigSystem._EDITOR_TIMESAVE);
                 // After a config change, the autosave timer polls every 2 seconds; the delay
                 // itself comes from the new setting.
@@ -1177,8 +1200,8 @@ namespace StoriesApplication.GUI
                 SaveConfig();
                 ConfigSystem._CHANGE_DATA = false;
                 await Task.Run(() => DAO.Stories.UpdateFontSize((int)ConfigSystem._FONT_SIZE));
-                // Edits that have not been saved are discarded here, because the chapter is
-                // reloaded from the database right after.
+                // The edits were saved above, and the chapter is reloaded from the database right
+                // after.
                 isDirty = false;
 
                 if (countdownTimer != null)
@@ -1230,6 +1253,8 @@ namespace StoriesApplication.GUI
                 int id = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP - 1, ConfigSystem._STORY_ID);
                 if (id != 0)
                 {
+                    // Unsaved edits are saved to the chapter being left.
+                    await SaveChapterAsync();
                     ConfigSystem._CHAPTER_ID = id;
                     first_load = false;
                     is_load = 1;
@@ -1258,6 +1283,8 @@ namespace StoriesApplication.GUI
                 int id = Chapters.getPrevNextId(ConfigSystem._CHAPTER_NUMCHAP + 1, ConfigSystem._STORY_ID);
                 if (id != 0)
                 {
+                    // Unsaved edits are saved to the chapter being left.
+                    await SaveChapterAsync();
                     ConfigSystem._CHAPTER_ID = id;
                     first_load = false;
                     is_load = 1;

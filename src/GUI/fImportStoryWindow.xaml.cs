@@ -130,13 +130,14 @@ namespace StoriesApplication.GUI
                 int total_wk = 0;
                 int total_chapter = 0;
                 int current_chapters = 0;
+                List<int> failed_chapters = new List<int>();
                 try
                 {
                     // Đọc nội dung từ file JSON và chuyển thành danh sách
                     string jsonContent = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
                     // Reading or parsing errors, including a null list, are caught by the outer
-                    // catch. When that happens the totals stay at zero and the count updates below
-                    // still run.
+                    // catch. When that happens the chapter count stays as it is, and the word total
+                    // below is read back from the stored chapters.
                     List<ImportChapter> listChaps = JsonConvert.DeserializeObject<List<ImportChapter>>(jsonContent);
 
                     // Kiểm tra format
@@ -278,8 +279,10 @@ namespace StoriesApplication.GUI
                             }
                             catch
                             {
-                                // A chapter that throws is skipped. count still advances so the
-                                // progress bar stays aligned, but current_chapters does not.
+                                // A chapter that throws is skipped and reported at the end. count
+                                // still advances so the progress bar stays aligned, but
+                                // current_chapters does not.
+                                failed_chapters.Add(chap.Numchap);
                                 count++;
                                 continue;
                             }
@@ -318,8 +321,9 @@ namespace StoriesApplication.GUI
                     lbStatus.Dispatcher.Invoke(new Action(() =>
                     {
                         lbStatus.Text = "Process: update words";
-                        // The story's word total is replaced by the sum over this file, not added
-                        // to the previous total.
+                        // The story's word total is the sum over all of its stored chapters, so
+                        // chapters not in the file, and chapters that failed, count as stored.
+                        total_wk = DAO.Chapters.getTotalWK();
                         ConfigSystem._STORY_WORD = ConfigSystem.formatNumber(total_wk);
                         DAO.Stories.UpdateWordCount((total_wk), ConfigSystem._STORY_ID);
                     }));
@@ -336,6 +340,7 @@ namespace StoriesApplication.GUI
                 // window.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
+                    if (failed_chapters.Count > 0) fMessageOk.Show(this, "Chapters not imported: " + string.Join(", ", failed_chapters));
                     ConfigSystem._CHANGE_DATA = true;
                     this.Close();
                 }));

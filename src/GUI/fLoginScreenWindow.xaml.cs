@@ -45,7 +45,7 @@ namespace StoriesApplication.GUI
                 }
                 else
                 {
-                    if (txbUsername.Text.ToLower() == "root" && txbPassword.Password.ToLower() == "admin")
+                    if (DAO.Accounts.CheckAccount(txbUsername.Text, txbPassword.Password) == true)
                     {
                         ConfigSystem._LOGIN_CHECK = true;
                         Close();

@@ -17,8 +17,9 @@ namespace StoriesApplication.GUI
     {
         private string _repoPath = AppDomain.CurrentDomain.BaseDirectory;
         private string _repoPathUpdate = @"C:\Users\builder\Documents\WPF\StoriesApplication v51 bigupdate\CheckForUpdate2\bin\Debug";
-        private string _userName = "dev.user@mail.example";
-        private string _password = "<GITHUB_PAT>"; // Thay bằng GitHub PAT
+        // The account's email and its GitHub PAT come from the environment, not from the program.
+        private string _userName = Environment.GetEnvironmentVariable("GITHUB_USER");
+        private string _password = Environment.GetEnvironmentVariable("GITHUB_TOKEN");
         string remoteRepoApp = "https://github.com/example-user/StoriesApplication.git";
         string remoteRepoUpdate = "https://github.com/example-user/CheckForUpdateStoriesApp.git";
         private string[] filesToPushApp = { "StoriesApplication.exe", "StoriesApplication.exe.config", "StoriesApplication.pdb", "SearchEngine.exe", "SearchEngine.exe.config", "SearchEngine.pdb" };
@@ -33,16 +34,14 @@ namespace StoriesApplication.GUI
         {
             new Thread(() =>
             {
-                // The message boxes and Close run on the window's dispatcher thread.
-                Dispatcher.Invoke(() =>
-                {
-                    // The app goes first, then the updater. Each call catches its own errors, so
-                    // the updater is still pushed when the app push fails.
-                    PushToGitHubLib(_repoPath, filesToPushApp, remoteRepoApp);
-                    PushToGitHubLib(_repoPathUpdate, filesToPushUpdate, remoteRepoUpdate);
+                // The pushes and their message boxes run on this thread, so the window stays
+                // responsive; only Close runs on the window's dispatcher thread.
+                // The app goes first, then the updater. Each call catches its own errors, so
+                // the updater is still pushed when the app push fails.
+                PushToGitHubLib(_repoPath, filesToPushApp, remoteRepoApp);
+                PushToGitHubLib(_repoPathUpdate, filesToPushUpdate, remoteRepoUpdate);
 
-                    Close();
-                });
+                Dispatcher.Invoke(Close);
             }).Start();
         }
 
@@ -76,7 +75,17 @@ namespace StoriesApplication.GUI
                         return;
                     }
 
-                    var signature = new Signature(_userName, _userName + "@example.com", DateTime.Now);
+                    // The user name is the account's email.
+                    var signature = new Signature(_userName, _userName, DateTime.Now);
+
+                    var remote = repo.Network.Remotes["origin"];
+                    // Reset origin when it is missing or points elsewhere, so each repository
+                    // pulls from and pushes to its own remote URL only.
+                    if (remote == null || remote.Url != _repoURL)
+                    {
+                        repo.Network.Remotes.Remove("origin");
+                        remote = repo.Network.Remotes.Add("origin", _repoURL);
+                    }
 
                     // Pull before committing so the new commit sits on top of the remote's history
                     // and the push below can fast-forward.
@@ -91,15 +100,6 @@ namespace StoriesApplication.GUI
 
                     // The commit message is the application's version string.
                     repo.Commit(ConfigSystem._VERSION, signature, signature);
-
-                    var remote = repo.Network.Remotes["origin"];
-                    // Reset origin when it is missing or points elsewhere, so each repository
-                    // pushes only to its own remote URL.
-                    if (remote == null || remote.Url != _repoURL)
-                    {
-                        repo.Network.Remotes.Remove("origin");
-                        remote = repo.Network.Remotes.Add("origin", _repoURL);
-                    }
 
                     var options = new PushOptions
                     {

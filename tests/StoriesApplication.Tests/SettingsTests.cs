@@ -33,6 +33,7 @@ namespace StoriesApplication.Tests
         public void SaveThenLoad_KeepsWhatTheSettingsDialogsSet()
         {
             ConfigSystem._USER = "writer";
+            ConfigSystem._PASS = "hidden password";
             ConfigSystem._FONT_SIZE = 26;
             ConfigSystem.THREAD_SLEEP = 5;
             ConfigSystem._PARAGRAPH_BOTTOM = 30;
@@ -48,11 +49,13 @@ namespace StoriesApplication.Tests
 
             ConfigSystem.SaveConfig();
             Assert.Equal("Server=127.0.0.1;Database=other", JsonSerializer.Deserialize<ConfigApplication>(File.ReadAllText("app.cnf")).STR_CONNECTION);
-            ConfigSystem._USER = ConfigSystem._WRITE_HOST = ConfigSystem._MODEL_NAME = ConfigSystem._API_KEY = "";
+            Assert.DoesNotContain("hidden password", File.ReadAllText("app.cnf"));
+            ConfigSystem._USER = ConfigSystem._PASS = ConfigSystem._WRITE_HOST = ConfigSystem._MODEL_NAME = ConfigSystem._API_KEY = "";
             ConfigSystem._FONT_SIZE = ConfigSystem.THREAD_SLEEP = ConfigSystem._PARAGRAPH_BOTTOM = ConfigSystem._EDITOR_TIMESAVE = ConfigSystem._RESIZE_FORM = 0;
             ConfigSystem.LoadConfig();
 
             Assert.Equal("writer", ConfigSystem._USER);
+            Assert.Equal("hidden password", ConfigSystem._PASS);
             Assert.Equal(26, ConfigSystem._FONT_SIZE);
             Assert.Equal(5, ConfigSystem.THREAD_SLEEP);
             Assert.Equal(30, ConfigSystem._PARAGRAPH_BOTTOM);

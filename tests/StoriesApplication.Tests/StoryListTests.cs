@@ -27,6 +27,52 @@ namespace StoriesApplication.Tests
             Assert.True(Accounts.CheckAccount(user, "secret"));
             Assert.False(Accounts.CheckAccount(user, "wrong"));
             Assert.False(Accounts.CreateAccount(user, "other"));
+            Assert.DoesNotContain("secret", StoredPassword(user));
+        }
+
+        private static string StoredPassword(string user) =>
+            DataProvider.ExecuteQuery("SELECT password FROM account WHERE username = @username", new object[] { user }).Rows[0][0].ToString();
+
+        [Fact]
+        public void Login_AnAccountStoredBeforeHashingLogsInAndIsHashed()
+        {
+            string user = LocalDatabase.NewName("olduser");
+            DataProvider.ExecuteNonQuery("INSERT INTO account (username, password) VALUES ( @username , @password )", new object[] { user, "plain" });
+
+            Assert.False(Accounts.CheckAccount(user, "wrong"));
+            Assert.True(Accounts.CheckAccount(user, "plain"));
+            Assert.StartsWith("pbkdf2:", StoredPassword(user));
+            Assert.True(Accounts.CheckAccount(user, "plain"));
+        }
+
+        [Fact]
+        public void NewIds_AreZeroOnEmptyTables()
+        {
+            DataProvider.ExecuteNonQuery("DELETE FROM chapters");
+            DataProvider.ExecuteNonQuery("DELETE FROM stories");
+
+            Assert.Equal(0, Stories.getNewId());
+            Assert.Equal(0, Chapters.getNewId());
+        }
+
+        [Fact]
+        public void FailingQueries_CloseTheirConnection()
+        {
+            string connected() => DataProvider.ExecuteQuery("SHOW STATUS LIKE 'Threads_connected'").Rows[0]["Value"].ToString();
+            string before = connected();
+
+            Assert.ThrowsAny<Exception>(() => DataProvider.ExecuteQuery("SELECT * FROM no_such_table"));
+            Assert.ThrowsAny<Exception>(() => DataProvider.ExecuteNonQuery("DELETE FROM no_such_table"));
+            Assert.ThrowsAny<Exception>(() => DataProvider.ExecuteScalar("SELECT * FROM no_such_table"));
+
+            // The server drops a closed connection from its count a moment later.
+            string after = connected();
+            for (int i = 0; i < 20 && after != before; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                after = connected();
+            }
+            Assert.Equal(before, after);
         }
 
         [Fact]
@@ -188,6 +234,7 @@ namespace StoriesApplication.Tests
                 ConfigSystem._STORY_CHAPTER = current_chapters;
                 Stories.UpdateNumchap(current_chapters, ConfigSystem._STORY_ID);
             }
+            total_wk = Chapters.getTotalWK();
             ConfigSystem._STORY_WORD = ConfigSystem.formatNumber(total_wk);
             Stories.UpdateWordCount(total_wk, ConfigSystem._STORY_ID);
 

@@ -90,7 +90,7 @@ namespace StoriesApplication.Tests
             {
                 Chapters.Insert_Temp(r, ConfigSystem._STORY_ID);
             }
-            Stories.UpdateNumchap(dt.Rows.Count, ConfigSystem._STORY_ID);
+            Stories.UpdateNumchap(Math.Max(dt.Rows.Count, ConfigSystem._STORY_CHAPTER), ConfigSystem._STORY_ID);
             foreach (DataRow dr in dt.Rows)
             {
                 DataRow drc = WriteChapter.getChapter(int.Parse(dr["id"].ToString()));
@@ -101,6 +101,7 @@ namespace StoriesApplication.Tests
                 int id = Chapters.getIdByNumChapAndStoryId(numchap, ConfigSystem._STORY_ID);
                 Chapters.UpdateChapterList(numchap, name, drc["content"].ToString(), ConfigSystem.SaveHTML(drc["content"].ToString()), wordcount, id);
             }
+            totalWordCount = Chapters.getTotalWK();
             Stories.UpdateWordCount(totalWordCount, ConfigSystem._STORY_ID);
 
             Assert.Equal(new[] { "1|Alpha|a|1", "2|Beta|b c|2", "3|Gamma|d e f|3" },

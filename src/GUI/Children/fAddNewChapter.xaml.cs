@@ -29,8 +29,6 @@ namespace StoriesApplication.GUI.Children
                 {
                     try
                     {
-                        // These values are set before either branch runs, so they are set even
-                        // when the number equals the last chapter.
                         ConfigSystem._CHAPER_INSERT_NUMCHAP = numchap;
                         ConfigSystem._CHAPER_INSERT_NAME = name;
 
@@ -50,7 +48,9 @@ namespace StoriesApplication.GUI.Children
 
                             ConfigSystem._CHANGE_DATA = true;
                         }
-                        else if (numchap < ConfigSystem._STORY_CHAPTER)
+                        // A number up to the last chapter is inserted there and moves the chapters
+                        // from that number on up by one.
+                        else if (numchap <= ConfigSystem._STORY_CHAPTER)
                         {
                             ConfigSystem._INSERT_NEWCHAP = true;
 

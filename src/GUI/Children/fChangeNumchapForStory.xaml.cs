@@ -26,22 +26,20 @@ namespace StoriesApplication.GUI.Children
 
         private void txbNumchap_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            // Up and Down step the number in the box only; the shared chapter count changes when
+            // Return saves it, and closing with Ctrl+W leaves it as it was.
+            int current = ConfigSystem.ConvertStringToInt(txbNumchap.Text, 0);
             if (e.Key == Key.Up)
             {
-                // Up and Down change the shared chapter count right away, before Return is
-                // pressed. Closing with Ctrl+W keeps the stepped value, but it is not written to
-                // the database.
-                ConfigSystem._STORY_CHAPTER++;
-                txbNumchap.Text = ConfigSystem._STORY_CHAPTER.ToString();
+                txbNumchap.Text = (current + 1).ToString();
                 txbNumchap.CaretIndex = txbNumchap.Text.Length;
                 e.Handled = true;
             }
             else if (e.Key == Key.Down)
             {
-                if (ConfigSystem._STORY_CHAPTER > 0)
+                if (current > 0)
                 {
-                    ConfigSystem._STORY_CHAPTER--;
-                    txbNumchap.Text = ConfigSystem._STORY_CHAPTER.ToString();
+                    txbNumchap.Text = (current - 1).ToString();
                     txbNumchap.CaretIndex = txbNumchap.Text.Length;
                     e.Handled = true;
                 }

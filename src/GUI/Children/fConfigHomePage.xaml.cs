@@ -33,13 +33,17 @@ namespace StoriesApplication.GUI.Children
             // Ctrl+S saves every field and closes; Ctrl+W closes without saving.
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control && e.Key == Key.S)
             {
+                // An empty or non-numeric number stops the save before any setting is changed.
+                if (!int.TryParse(txbFontSize.Text, out int fontSize) || !int.TryParse(txbThreadSleep.Text, out int threadSleep) || !int.TryParse(txbParagraphBottom.Text, out int paragraphBottom))
+                {
+                    Message.fMessageOk.Show(this, "Font size, thread sleep and paragraph must be numbers.");
+                    return;
+                }
                 ConfigSystem._USER = txbUsername.Text;
                 ConfigSystem._PASS = txbPassword.Text;
-                // int.Parse throws on empty or non-numeric text, so a bad number stops the save
-                // before SaveConfig runs, while the two text settings above are already assigned.
-                ConfigSystem._FONT_SIZE = int.Parse(txbFontSize.Text);
-                ConfigSystem.THREAD_SLEEP = int.Parse(txbThreadSleep.Text);
-                ConfigSystem._PARAGRAPH_BOTTOM = int.Parse(txbParagraphBottom.Text);
+                ConfigSystem._FONT_SIZE = fontSize;
+                ConfigSystem.THREAD_SLEEP = threadSleep;
+                ConfigSystem._PARAGRAPH_BOTTOM = paragraphBottom;
                 ConfigSystem._APP_HOST = txbAppConnectionString.Text;
                 ConfigSystem._WRITE_HOST = txbWriteConnectionString.Text;
                 System.Windows.Controls.ComboBoxItem item = cmbModelAI.SelectedItem as System.Windows.Controls.ComboBoxItem;

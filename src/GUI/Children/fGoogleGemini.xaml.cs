@@ -43,8 +43,8 @@ namespace StoriesApplication.GUI.Children
 
             ConfigSystem._PROMPT = ConfigSystem._CURRENT_PROMPT = txbPrompt.Text;
             // Closing with Ctrl+W skips this method, leaving the saved prompt and toggles
-            // unchanged.
-            Close();
+            // unchanged. Only this way of closing tells the editor to send the prompt.
+            DialogResult = true;
         }
     }
 }

@@ -63,13 +63,13 @@ namespace StoriesApplication.GUI.Children
                         await Task.Delay(ConfigSystem.THREAD_SLEEP);
                     }
 
-                    // Set only when every chapter has been updated; an exception stops the loop
-                    // and leaves earlier chapters already saved.
                     ConfigSystem._CHANGE_DATA = true;
                 }
                 catch (Exception ex)
                 {
-                    ConfigSystem._CHANGE_DATA = false;
+                    // An exception stops the loop and leaves earlier chapters already saved, so
+                    // the caller still reloads.
+                    ConfigSystem._CHANGE_DATA = true;
                     await this.Dispatcher.InvokeAsync(() => fMessageOk.Show(this, ex.Message));
                 }
                 finally

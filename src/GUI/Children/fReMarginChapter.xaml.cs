@@ -59,52 +59,65 @@ namespace StoriesApplication.GUI.Children
             }
             else if (e.Key == Key.Enter)
             {
-                // Text that does not parse becomes 0, and that value is saved and applied to every
-                // chapter.
+                // Spacing text that does not parse becomes 0, and that value is saved and applied to
+                // every chapter with the typed font size, which keeps the old size when it does not
+                // parse.
                 int numchap = ConfigSystem.ConvertStringToInt(txbNumchap.Text, 0);
                 ConfigSystem._PARAGRAPH_BOTTOM = numchap;
+                ConfigSystem._FONT_SIZE = ConfigSystem.ConvertStringToInt(txbFontsize.Text, (int)ConfigSystem._FONT_SIZE);
                 ConfigSystem.SaveConfig();
                 // Disabled so a second Enter cannot start another pass while this one runs.
                 txbNumchap.IsEnabled = false;
 
                 // Runs off the UI thread; every control access below goes through the Dispatcher.
-                await Task.Run(async () =>
+                // A failed database call ends the pass with a message; the chapters done before
+                // it stay updated, so the caller still reloads.
+                try
                 {
-                    DataTable dataUpdate = Chapters.getListReplace(ConfigSystem._STORY_ID);
-                    int updateCount = 1;
-                    int updateTotal = dataUpdate.Rows.Count;
-                    await this.Dispatcher.InvokeAsync(() => progressBar1.Maximum = updateTotal);
-
-                    foreach (DataRow row in dataUpdate.Rows)
+                    await Task.Run(async () =>
                     {
-                        int id = Convert.ToInt32(row["id"]);
-                        DataRow chapter = Chapters.getDetailForReplace(id);
+                        DataTable dataUpdate = Chapters.getListReplace(ConfigSystem._STORY_ID);
+                        int updateCount = 1;
+                        int updateTotal = dataUpdate.Rows.Count;
+                        await this.Dispatcher.InvokeAsync(() => progressBar1.Maximum = updateTotal);
 
-                        // replace
-                        string content = await this.Dispatcher.InvokeAsync(() => ConfigSystem.XamlFragmentToPlainText(chapter["content"].ToString()));
-                        // Rebuilding from plain text applies the current font size and spacing, so
-                        // any other formatting in the chapter is lost.
-                        content = ConfigSystem.ConvertPlainTextToXaml(content);
-                        Chapters.UpdateMargin(content, id);
+                        foreach (DataRow row in dataUpdate.Rows)
+                        {
+                            int id = Convert.ToInt32(row["id"]);
+                            DataRow chapter = Chapters.getDetailForReplace(id);
 
+                            // replace
+                            string content = await this.Dispatcher.InvokeAsync(() => ConfigSystem.XamlFragmentToPlainText(chapter["content"].ToString()));
+                            // Rebuilding from plain text applies the current font size and spacing, so
+                            // any other formatting in the chapter is lost.
+                            content = ConfigSystem.ConvertPlainTextToXaml(content);
+                            Chapters.UpdateMargin(content, id);
+
+                            await this.Dispatcher.InvokeAsync(() =>
+                            {
+                                progressBar1.Value = updateCount;
+                            });
+                            updateCount++;
+                            // Paces the database writes; with N chapters the pass takes at least N
+                            // times this delay.
+                            await Task.Delay(ConfigSystem.THREAD_SLEEP);
+                        }
+
+                        // Tells the caller to reload its lists once the dialog closes.
+                        ConfigSystem._CHANGE_DATA = true;
                         await this.Dispatcher.InvokeAsync(() =>
                         {
-                            progressBar1.Value = updateCount;
+                            this.Close();
+                            e.Handled = true;
                         });
-                        updateCount++;
-                        // Paces the database writes; with N chapters the pass takes at least N
-                        // times this delay.
-                        await Task.Delay(ConfigSystem.THREAD_SLEEP);
-                    }
-
-                    // Tells the caller to reload its lists once the dialog closes.
-                    ConfigSystem._CHANGE_DATA = true;
-                    await this.Dispatcher.InvokeAsync(() =>
-                    {
-                        this.Close();
-                        e.Handled = true;
                     });
-                });
+                }
+                catch (Exception ex)
+                {
+                    ConfigSystem._CHANGE_DATA = true;
+                    Message.fMessageOk.Show(this, ex.Message);
+                    this.Close();
+                }
             }
         }
 

@@ -68,8 +68,7 @@ namespace StoriesApplication.GUI.Children
             }
             else if(e.Key == Key.F2)
             {
-                // Any title containing "raw", even without brackets, skips the first branch.
-                if (!txbName.Text.Contains("raw") && !txbName.Text.Contains("✓"))
+                if (!txbName.Text.Contains("[raw]") && !txbName.Text.Contains("✓"))
                 {
                     txbName.Text += " [raw]";
                 }
@@ -87,21 +86,20 @@ namespace StoriesApplication.GUI.Children
 
         private void txbNumchap_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            // Up and Down step the number in the box; Enter in the title box compares it with the
+            // shared chapter number, so a stepped value counts as a change.
+            int current = ConfigSystem.ConvertStringToInt(txbNumchap.Text, 0);
             if (e.Key == Key.Up)
             {
-                // Up and Down change the shared chapter number directly; Enter in the title box
-                // compares against it, so a stepped value alone does not count as a change.
-                ConfigSystem._CHAPTER_NUMCHAP++;
-                txbNumchap.Text = ConfigSystem._CHAPTER_NUMCHAP.ToString();
+                txbNumchap.Text = (current + 1).ToString();
                 txbNumchap.CaretIndex = txbNumchap.Text.Length;
                 e.Handled = true;
             }
             else if (e.Key == Key.Down)
             {
-                if (ConfigSystem._CHAPTER_NUMCHAP > 0)
+                if (current > 0)
                 {
-                    ConfigSystem._CHAPTER_NUMCHAP--;
-                    txbNumchap.Text = ConfigSystem._CHAPTER_NUMCHAP.ToString();
+                    txbNumchap.Text = (current - 1).ToString();
                     txbNumchap.CaretIndex = txbNumchap.Text.Length;
                     e.Handled = true;
                 }
