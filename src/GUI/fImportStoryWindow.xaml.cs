@@ -127,7 +127,6 @@ namespace StoriesApplication.GUI
                 // current_chapters advances only on success, so after n successful chapters it
                 // holds n.
                 int count = 1;
-                int total_wk = 0;
                 int total_chapter = 0;
                 int current_chapters = 0;
                 List<int> failed_chapters = new List<int>();
@@ -189,7 +188,6 @@ namespace StoriesApplication.GUI
                                 {
                                     string content_to_preview = ConfigSystem.ConvertRtfToPlainText(chap.Content);
                                     int wk = ConfigSystem.WordsCount(content_to_preview);
-                                    total_wk += wk;
                                     string content = ConfigSystem.ConvertPlainTextToXaml(content_to_preview);
                                     string preview = ConfigSystem.SaveHTML(content_to_preview);
                                     // A result of 0 means this chapter number is not stored yet
@@ -223,7 +221,6 @@ namespace StoriesApplication.GUI
                                     {
                                         string content_to_preview = ConfigSystem.XamlFragmentToPlainText(chap.Content);
                                         int wk = ConfigSystem.WordsCount(content_to_preview);
-                                        total_wk += wk;
                                         string content = ConfigSystem.ConvertPlainTextToXaml(content_to_preview);
                                         string preview = ConfigSystem.SaveHTML(content_to_preview);
                                         int check = DAO.Chapters.CheckChapterExist(numchap, ConfigSystem._STORY_ID);
@@ -249,7 +246,6 @@ namespace StoriesApplication.GUI
                                         // Trường hợp khác
                                         string content_to_preview = chap.Content;
                                         int wk = ConfigSystem.WordsCount(content_to_preview);
-                                        total_wk += wk;
                                         string content = ConfigSystem.ConvertPlainTextToXaml(content_to_preview);
                                         string preview = ConfigSystem.SaveHTML(content_to_preview);
                                         int check = DAO.Chapters.CheckChapterExist(numchap, ConfigSystem._STORY_ID);
@@ -323,7 +319,7 @@ namespace StoriesApplication.GUI
                         lbStatus.Text = "Process: update words";
                         // The story's word total is the sum over all of its stored chapters, so
                         // chapters not in the file, and chapters that failed, count as stored.
-                        total_wk = DAO.Chapters.getTotalWK();
+                        int total_wk = DAO.Chapters.getTotalWK();
                         ConfigSystem._STORY_WORD = ConfigSystem.formatNumber(total_wk);
                         DAO.Stories.UpdateWordCount((total_wk), ConfigSystem._STORY_ID);
                     }));

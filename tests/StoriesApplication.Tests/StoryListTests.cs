@@ -217,12 +217,11 @@ namespace StoriesApplication.Tests
             string json = "[{\"Numchap\":1,\"Name\":\"First\",\"Content\":\"one two\\nthree\"},{\"Numchap\":2,\"Name\":\"Second\",\"Content\":\"four five\"}]";
 
             List<ImportChapter> listChaps = JsonConvert.DeserializeObject<List<ImportChapter>>(json);
-            int total_wk = 0, current_chapters = 0, total_chapter = listChaps.Count;
+            int current_chapters = 0, total_chapter = listChaps.Count;
             Assert.False(ConfigSystem.IsRtf(listChaps[0].Content));
             foreach (ImportChapter chap in listChaps)
             {
                 int wk = ConfigSystem.WordsCount(chap.Content);
-                total_wk += wk;
                 string preview = ConfigSystem.SaveHTML(chap.Content);
                 int check = Chapters.CheckChapterExist(chap.Numchap, ConfigSystem._STORY_ID);
                 if (check == 0) Chapters.InsertChapterList(chap.Numchap, chap.Name, chap.Content, preview, wk, ConfigSystem._STORY_ID);
@@ -234,7 +233,7 @@ namespace StoriesApplication.Tests
                 ConfigSystem._STORY_CHAPTER = current_chapters;
                 Stories.UpdateNumchap(current_chapters, ConfigSystem._STORY_ID);
             }
-            total_wk = Chapters.getTotalWK();
+            int total_wk = Chapters.getTotalWK();
             ConfigSystem._STORY_WORD = ConfigSystem.formatNumber(total_wk);
             Stories.UpdateWordCount(total_wk, ConfigSystem._STORY_ID);
 

@@ -85,7 +85,7 @@ namespace StoriesApplication.Tests
             ConfigSystem._STORY_CHAPTER = 1;
 
             DataTable dt = WriteChapter.getIdAllChapter(storyId);
-            int max = dt.Rows.Count, totalWordCount = 0;
+            int max = dt.Rows.Count;
             for (int r = ConfigSystem._STORY_CHAPTER + 1; r <= dt.Rows.Count; r++)
             {
                 Chapters.Insert_Temp(r, ConfigSystem._STORY_ID);
@@ -97,11 +97,10 @@ namespace StoriesApplication.Tests
                 string name = ConfigSystem.FormatChapterTitle(drc["name"].ToString());
                 int numchap = int.Parse(drc["numchap"].ToString());
                 int wordcount = drc["content"].ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
-                totalWordCount += wordcount;
                 int id = Chapters.getIdByNumChapAndStoryId(numchap, ConfigSystem._STORY_ID);
                 Chapters.UpdateChapterList(numchap, name, drc["content"].ToString(), ConfigSystem.SaveHTML(drc["content"].ToString()), wordcount, id);
             }
-            totalWordCount = Chapters.getTotalWK();
+            int totalWordCount = Chapters.getTotalWK();
             Stories.UpdateWordCount(totalWordCount, ConfigSystem._STORY_ID);
 
             Assert.Equal(new[] { "1|Alpha|a|1", "2|Beta|b c|2", "3|Gamma|d e f|3" },

@@ -206,7 +206,6 @@ namespace StoriesApplication.GUI.WrireHost
                             System.Data.DataTable dt = WriteChapter.getIdAllChapter(storyId);
                             int count = 1;
                             int max = dt.Rows.Count;
-                            int totalWordCount = 0;
                             this.Dispatcher.Invoke(() => { this.pgbProcess.Maximum = max; });
 
                             // Clone first adds placeholder rows for the numbers the local story lacks,
@@ -232,7 +231,6 @@ namespace StoriesApplication.GUI.WrireHost
                                 // The word count is taken from the remote content, not from the stored
                                 // remote count.
                                 int wordcount = DemSoTu(drc["content"].ToString());
-                                totalWordCount += wordcount;
                                 string preview = ConfigSystem.SaveHTML(drc["content"].ToString());
                                 string content = ConfigSystem.ConvertPlainTextToXaml(drc["content"].ToString());
 
@@ -251,7 +249,7 @@ namespace StoriesApplication.GUI.WrireHost
                             }
                             // The local word total is the sum over all of the story's chapters, so
                             // local chapters past the cloned ones stay counted.
-                            totalWordCount = Chapters.getTotalWK();
+                            int totalWordCount = Chapters.getTotalWK();
                             Stories.UpdateWordCount(totalWordCount, ConfigSystem._STORY_ID);
                             Stories.UpdateDate(ConfigSystem._STORY_ID);
 
