@@ -20,12 +20,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using StoriesApplication.GUI.Children;
 using GenerativeAI;
 using GenerativeAI.Types;
 using FontFamily = System.Windows.Media.FontFamily;
 using System.ClientModel;
-using GenerativeAI;
 
 namespace StoriesApplication.GUI
 {
