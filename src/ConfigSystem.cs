@@ -331,19 +331,19 @@ namespace StoriesApplication
             }
         }
 
-        public static int TryINT(string text)
+        public static int ParseLeadingNumber(string text)
         {
             return int.Parse(text.Replace(",", string.Empty).Split(' ')[0]);
         }
 
-        public static int TryINT2(string text)
+        public static int ParseChapterNumber(string text)
         {
             return int.Parse(text.Split(' ')[1]);
         }
 
-        public static int TryINT3(string text)
+        public static int ParseWordCount(string text)
         {
-            return TryINT(text.Split(' ')[0]);
+            return ParseLeadingNumber(text.Split(' ')[0]);
         }
 
         public static string ReplaceText(string input, string oldValue, string newValue)

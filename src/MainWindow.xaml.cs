@@ -298,7 +298,7 @@ namespace StoriesApplication
                     ConfigSystem._STORY_ID = selectedStory.Id;
                     ConfigSystem._STORY_NAME = selectedStory.Name;
                     ConfigSystem._STORY_WORD = selectedStory.WordCount;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedStory.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedStory.Chapter);
 
                     var childWindow = new fChapterWindow
                     {
@@ -313,8 +313,8 @@ namespace StoriesApplication
                     childWindow.Closed += (s, args) =>
                     {
                         this.Show();
-                        // The Chapter text is rebuilt in the "N chapter" form that TryINT reads
-                        // back, e.g. 12 becomes "12 chapter".
+                        // The Chapter text is rebuilt in the "N chapter" form that
+                        // ParseLeadingNumber reads back, e.g. 12 becomes "12 chapter".
                         selectedStory.Chapter = ConfigSystem._STORY_CHAPTER.ToString() + " chapter";
                         selectedStory.WordCount = ConfigSystem._STORY_WORD;
                         selectedStory.Update = "1 second ago";
@@ -385,7 +385,7 @@ namespace StoriesApplication
                 if (selectedItem != null)
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     var childWindow = new GUI.Children.fChangeNumchapForStory
                     {
                         Owner = this,
@@ -419,7 +419,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
                     ConfigSystem._STORY_NAME = selectedItem.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     var childWindow = new fImportStoryWindow
                     {
                         Owner = this,
@@ -670,7 +670,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
                     ConfigSystem._STORY_NAME = selectedItem.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     // One shared dialog serves download, export and RTF export; _DOWNLOAD_EXPORT
                     // decides which, so it must be set before the window is created.
                     ConfigSystem._DOWNLOAD_EXPORT = "download";
@@ -698,7 +698,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
                     ConfigSystem._STORY_NAME = selectedItem.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     ConfigSystem._DOWNLOAD_EXPORT = "export";
                     var childWindow = new GUI.Children.fDownloadExportStory
                     {
@@ -728,7 +728,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedStory.Id;
                     ConfigSystem._STORY_NAME = selectedStory.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedStory.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedStory.Chapter);
                     ConfigSystem._STORY_WORD = selectedStory.WordCount;
 
                     // Hiển thị loading
@@ -755,7 +755,7 @@ namespace StoriesApplication
                                 : $"{ConfigSystem.getNewStoryName(ConfigSystem._STORY_NAME)} [v{version + 1}]";
 
                             // Tạo story mới
-                            DAO.Stories.Clone(newName, ConfigSystem._STORY_CHAPTER, ConfigSystem.TryINT3(ConfigSystem._STORY_WORD));
+                            DAO.Stories.Clone(newName, ConfigSystem._STORY_CHAPTER, ConfigSystem.ParseWordCount(ConfigSystem._STORY_WORD));
                             // The new story id is read as the newest id right after insert, so it
                             // assumes no other insert happens between these two calls.
                             int story_id = DAO.Stories.getNewId();
@@ -819,7 +819,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
                     ConfigSystem._STORY_NAME = selectedItem.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     ConfigSystem._DOWNLOAD_EXPORT = "rtf";
                     var childWindow = new GUI.Children.fDownloadExportStory
                     {
@@ -844,7 +844,7 @@ namespace StoriesApplication
                 {
                     ConfigSystem._STORY_ID = selectedItem.Id;
                     ConfigSystem._STORY_NAME = selectedItem.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedItem.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedItem.Chapter);
                     ConfigSystem._STORY_WORD = selectedItem.WordCount;
                     // The push window serves both push and clone; _CLONE_PUSH_WEBSITE picks the
                     // mode.
@@ -875,7 +875,7 @@ namespace StoriesApplication
                     // Tạo Window mới
                     ConfigSystem._STORY_ID = selectedStory.Id;
                     ConfigSystem._STORY_NAME = selectedStory.Name;
-                    ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selectedStory.Chapter);
+                    ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selectedStory.Chapter);
                     ConfigSystem._STORY_WORD = selectedStory.WordCount;
                     ConfigSystem._CLONE_PUSH_WEBSITE = "clone";
                     var childWindow = new GUI.WrireHost.fPushToWebsite

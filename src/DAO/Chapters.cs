@@ -69,7 +69,7 @@ namespace StoriesApplication.DAO
             return DataProvider.ExecuteQuery(query, new object[] { story_id });
         }
 
-        public static DataRow getContentById2(int id)
+        public static DataRow getContentById(int id)
         {
             //kiem tra driver
             DataProvider.CONECTION_STRING = ConfigSystem._APP_HOST;
@@ -139,7 +139,7 @@ namespace StoriesApplication.DAO
             DataProvider.ExecuteQuery(query, new object[] { name, id });
         }
 
-        public static void Insert1(int numchap, string name, int story_id)
+        public static void Insert(int numchap, string name, int story_id)
         {
             DataProvider.CONECTION_STRING = ConfigSystem._APP_HOST;
 

@@ -318,7 +318,7 @@ namespace StoriesApplication.GUI
                     // The selection is passed to fEditorWindow through static ConfigSystem fields,
                     // so they must be set before the editor is created.
                     ConfigSystem._CHAPTER_ID = selectedItem.Id;
-                    ConfigSystem._CHAPTER_NUMCHAP = ConfigSystem.TryINT2(selectedItem.Numchap);
+                    ConfigSystem._CHAPTER_NUMCHAP = ConfigSystem.ParseChapterNumber(selectedItem.Numchap);
                     ConfigSystem._CHAPTER_NAME = selectedItem.Title;
                     // The row index is stored as well as the id, so other code can return to the
                     // same position.
@@ -425,7 +425,7 @@ namespace StoriesApplication.GUI
                         if (dgvMain.SelectedItem is DTO_Chapters selectedItem)
                         {
                             ConfigSystem._CHAPTER_ID = selectedItem.Id;
-                            ConfigSystem._CHAPTER_NUMCHAP = ConfigSystem.TryINT2(selectedItem.Numchap);
+                            ConfigSystem._CHAPTER_NUMCHAP = ConfigSystem.ParseChapterNumber(selectedItem.Numchap);
                             ConfigSystem._CHAPTER_NAME = selectedItem.Title;
                             var fRenameC = new fRenameChapter()
                             {

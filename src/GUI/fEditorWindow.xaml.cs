@@ -714,7 +714,7 @@ namespace StoriesApplication.GUI
                 rtxbMain.TextChanged -= rtxbMain_TextChanged;
 
                 await Task.Run(() => Stories.UpdateHeight(ConfigSystem._EDITTOR_POSITION));
-                var chapter = await Task.Run(() => Chapters.getContentById2(ConfigSystem._CHAPTER_ID));
+                var chapter = await Task.Run(() => Chapters.getContentById(ConfigSystem._CHAPTER_ID));
                 string xamlContent = chapter["content"].ToString();
                 ConfigSystem._CHAPTER_NUMCHAP = int.Parse(chapter["numchap"].ToString());
                 ConfigSystem._CHAPTER_NAME = chapter["name"].ToString();

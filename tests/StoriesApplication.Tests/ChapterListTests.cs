@@ -48,11 +48,11 @@ namespace StoriesApplication.Tests
             int id = OpenStory("One", "Two");
             int numchap = ConfigSystem._STORY_CHAPTER + 1;
 
-            Chapters.Insert1(numchap, "Three", ConfigSystem._STORY_ID);
+            Chapters.Insert(numchap, "Three", ConfigSystem._STORY_ID);
             Stories.UpdateNumchapForInsert(ConfigSystem._STORY_ID);
             ConfigSystem._CHAPTER_ID = Chapters.getNewId();
 
-            DataRow chapter = Chapters.getContentById2(ConfigSystem._CHAPTER_ID);
+            DataRow chapter = Chapters.getContentById(ConfigSystem._CHAPTER_ID);
             Assert.Equal("3", chapter["numchap"].ToString());
             Assert.Equal("Three", chapter["name"].ToString());
             Assert.Equal("3 chapter", StoryChapters(id));
@@ -71,7 +71,7 @@ namespace StoriesApplication.Tests
             {
                 Chapters.UpdateNumchap(update_current_numchap++, int.Parse(row["id"].ToString()));
             }
-            Chapters.Insert1(ConfigSystem._CHAPER_INSERT_NUMCHAP, ConfigSystem._CHAPER_INSERT_NAME, ConfigSystem._STORY_ID);
+            Chapters.Insert(ConfigSystem._CHAPER_INSERT_NUMCHAP, ConfigSystem._CHAPER_INSERT_NAME, ConfigSystem._STORY_ID);
             Stories.UpdateNumchapForInsert(ConfigSystem._STORY_ID);
 
             Assert.Equal(new[] { "Chapter 4: Three", "Chapter 3: Two", "Chapter 2: Inserted", "Chapter 1: One" }, Titles(id));
@@ -116,9 +116,9 @@ namespace StoriesApplication.Tests
         public void Renumber_NumbersTheChaptersOneToNInOrder()
         {
             int id = LocalDatabase.NewStory();
-            Chapters.Insert1(9, "Last", id);
-            Chapters.Insert1(2, "First", id);
-            Chapters.Insert1(5, "Middle", id);
+            Chapters.Insert(9, "Last", id);
+            Chapters.Insert(2, "First", id);
+            Chapters.Insert(5, "Middle", id);
 
             DataTable chapters = Chapters.getChapterRenumber(id);
             for (int count = 1; count <= chapters.Rows.Count; count++)

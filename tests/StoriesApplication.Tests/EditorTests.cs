@@ -31,7 +31,7 @@ namespace StoriesApplication.Tests
 
             Assert.Equal(20, Stories.getFontSize());
             Stories.UpdateHeight(ConfigSystem._EDITTOR_POSITION);
-            DataRow chapter = Chapters.getContentById2(ConfigSystem._CHAPTER_ID);
+            DataRow chapter = Chapters.getContentById(ConfigSystem._CHAPTER_ID);
 
             Assert.Equal(4, Stories.getHeight());
             Assert.Equal("<Section>text</Section>", chapter["content"].ToString());

@@ -45,7 +45,7 @@ namespace StoriesApplication.Tests
         {
             for (int i = 0; i < names.Length; i++)
             {
-                Chapters.Insert1(i + 1, names[i], story_id);
+                Chapters.Insert(i + 1, names[i], story_id);
             }
         }
     }

@@ -119,12 +119,12 @@ namespace StoriesApplication.Tests
         {
             int id = LocalDatabase.NewStory();
             ConfigSystem._STORY_ID = id;
-            ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(Row(id).Chapter);
+            ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(Row(id).Chapter);
             Assert.Equal(0, ConfigSystem._STORY_CHAPTER);
 
             Stories.UpdateNumchap(7, ConfigSystem._STORY_ID);
 
-            Assert.Equal(7, ConfigSystem.TryINT(Row(id).Chapter));
+            Assert.Equal(7, ConfigSystem.ParseLeadingNumber(Row(id).Chapter));
         }
 
         [Fact]
@@ -138,7 +138,7 @@ namespace StoriesApplication.Tests
             DTO_Stories selected = Row(sourceId);
             ConfigSystem._STORY_ID = selected.Id;
             ConfigSystem._STORY_NAME = selected.Name;
-            ConfigSystem._STORY_CHAPTER = ConfigSystem.TryINT(selected.Chapter);
+            ConfigSystem._STORY_CHAPTER = ConfigSystem.ParseLeadingNumber(selected.Chapter);
             ConfigSystem._STORY_WORD = selected.WordCount;
 
             int version = ConfigSystem.getVersionName(ConfigSystem._STORY_NAME);
@@ -146,7 +146,7 @@ namespace StoriesApplication.Tests
             string newName = version <= countStory
                 ? $"{ConfigSystem.getNewStoryName(ConfigSystem._STORY_NAME)} [v{countStory + 1}]"
                 : $"{ConfigSystem.getNewStoryName(ConfigSystem._STORY_NAME)} [v{version + 1}]";
-            Stories.Clone(newName, ConfigSystem._STORY_CHAPTER, ConfigSystem.TryINT3(ConfigSystem._STORY_WORD));
+            Stories.Clone(newName, ConfigSystem._STORY_CHAPTER, ConfigSystem.ParseWordCount(ConfigSystem._STORY_WORD));
             int story_id = Stories.getNewId();
             foreach (DataRow dr in Chapters.getAll(ConfigSystem._STORY_ID).Rows)
             {
@@ -273,14 +273,14 @@ namespace StoriesApplication.Tests
         }
 
         [Fact]
-        public void NumbersShownInTheLists_AreReadBackByTryInt()
+        public void NumbersShownInTheLists_AreParsedBack()
         {
             Assert.Equal("0 words", ConfigSystem.formatNumber(0));
             Assert.Equal("1,234,567 words", ConfigSystem.formatNumber(1234567));
-            Assert.Equal(1234567, ConfigSystem.TryINT("1,234,567 words"));
-            Assert.Equal(12, ConfigSystem.TryINT("12 chapter"));
-            Assert.Equal(1234, ConfigSystem.TryINT3("1,234 words"));
-            Assert.Equal(7, ConfigSystem.TryINT2("Chapter 7"));
+            Assert.Equal(1234567, ConfigSystem.ParseLeadingNumber("1,234,567 words"));
+            Assert.Equal(12, ConfigSystem.ParseLeadingNumber("12 chapter"));
+            Assert.Equal(1234, ConfigSystem.ParseWordCount("1,234 words"));
+            Assert.Equal(7, ConfigSystem.ParseChapterNumber("Chapter 7"));
         }
 
         [Fact]

@@ -39,10 +39,10 @@ namespace StoriesApplication.GUI.Children
                         // chapter count.
                         if (numchap > ConfigSystem._STORY_CHAPTER)
                         {
-                            Chapters.Insert1(numchap, name, ConfigSystem._STORY_ID);
+                            Chapters.Insert(numchap, name, ConfigSystem._STORY_ID);
                             Stories.UpdateNumchapForInsert(ConfigSystem._STORY_ID);
 
-                            // Takes the newest id after the insert, so it must run after Insert1.
+                            // Takes the newest id after the insert, so it must run after Insert.
                             ConfigSystem._CHAPTER_ID = Chapters.getNewId();
                             ConfigSystem._STORY_CHAPTER = numchap;
 

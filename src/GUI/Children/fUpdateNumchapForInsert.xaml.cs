@@ -72,7 +72,7 @@ namespace StoriesApplication.GUI.Children
                             lbStatus.Text = string.Format("Process: insert chapter {0}", ConfigSystem._CHAPER_INSERT_NUMCHAP);
                         }));
 
-                        Chapters.Insert1(ConfigSystem._CHAPER_INSERT_NUMCHAP, ConfigSystem._CHAPER_INSERT_NAME, ConfigSystem._STORY_ID);
+                        Chapters.Insert(ConfigSystem._CHAPER_INSERT_NUMCHAP, ConfigSystem._CHAPER_INSERT_NAME, ConfigSystem._STORY_ID);
                         Thread.Sleep(ConfigSystem.THREAD_SLEEP);
 
                         lbStatus.Dispatcher.Invoke(new Action(() =>
