@@ -7,7 +7,7 @@ namespace StoriesApplication.DAO
 {
     public class Chapters
     {
-        public static List<DTO_Chapters> getChapterById(int story_id)
+        public static List<DTO_Chapters> getAllByStoryId(int story_id)
         {
             //kiem tra driver
             DataProvider.CONECTION_STRING = ConfigSystem._APP_HOST;

@@ -102,10 +102,10 @@ namespace StoriesApplication.GUI
 
                 // The database calls run off the UI thread. Execution comes back to the UI thread
                 // after each await, so _chapters and the controls can be touched below.
-                var chapters = await Task.Run(() => Chapters.getChapterById(ConfigSystem._STORY_ID));
+                var chapters = await Task.Run(() => Chapters.getAllByStoryId(ConfigSystem._STORY_ID));
                 // The index of the row to reselect after loading, used as an index into _chapters
                 // when it is below the row count.
-                int height = await Task.Run(() => Stories.getHeight());
+                int position = await Task.Run(() => Stories.getHeight());
                 int raw = 0, temp = 0, complete = 0;
                 var total = chapters.Count;
 
@@ -131,12 +131,12 @@ namespace StoriesApplication.GUI
 
                 UpdateUI(raw, temp, complete);
 
-                if (_chapters.Count > height)
+                if (_chapters.Count > position)
                 {
                     // A stored index past the last row, e.g. after chapters were deleted or
                     // another story was opened, selects nothing.
-                    dgvMain.SelectedIndex = height;
-                    dgvMain.ScrollIntoView(_chapters[height]);
+                    dgvMain.SelectedIndex = position;
+                    dgvMain.ScrollIntoView(_chapters[position]);
                 }
 
                 OnOperationCompleted();

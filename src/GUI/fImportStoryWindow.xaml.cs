@@ -59,10 +59,10 @@ namespace StoriesApplication.GUI
                 openFileDialog.Filter = "Data Text files (*.data;*.txt)|*.data;*.txt";
                 openFileDialog.Title = "Select a file";
                 openFileDialog.Multiselect = false;
-                string initialDirectory = System.IO.Path.Combine(openFileDialog.InitialDirectory, selectedFileName);
+                string initialFilePath = System.IO.Path.Combine(openFileDialog.InitialDirectory, selectedFileName);
                 // FileName is prefilled only when that file really exists there. Otherwise the
                 // dialog opens on the directory with no file name.
-                if (File.Exists(initialDirectory))
+                if (File.Exists(initialFilePath))
                 {
                     openFileDialog.FileName = selectedFileName;
                     if (openFileDialog.ShowDialog() == true)

@@ -14,7 +14,7 @@ namespace StoriesApplication.Tests
         public ChapterListTests() => LocalDatabase.Use();
 
         private static IEnumerable<string> Titles(int story_id) =>
-            Chapters.getChapterById(story_id).Select(c => $"{c.Numchap}: {c.Title}");
+            Chapters.getAllByStoryId(story_id).Select(c => $"{c.Numchap}: {c.Title}");
 
         private static string StoryChapters(int story_id) => Stories.getAll().Single(s => s.Id == story_id).Chapter;
 
@@ -35,7 +35,7 @@ namespace StoriesApplication.Tests
             int id = OpenStory("One", "Two", "Three");
             Stories.UpdateHeight(2);
 
-            List<DTO_Chapters> chapters = Chapters.getChapterById(ConfigSystem._STORY_ID);
+            List<DTO_Chapters> chapters = Chapters.getAllByStoryId(ConfigSystem._STORY_ID);
 
             Assert.Equal(new[] { "Chapter 3: Three", "Chapter 2: Two", "Chapter 1: One" }, Titles(id));
             Assert.All(chapters, c => Assert.Equal("0 words", c.WordCount));

@@ -57,7 +57,7 @@ namespace StoriesApplication.Tests
 
             Assert.Equal("1,002 words", ConfigSystem._STORY_WORD);
             Assert.Equal("1,002 words", Stories.getAll().Single(s => s.Id == ConfigSystem._STORY_ID).WordCount);
-            DTO_Chapters listed = Chapters.getChapterById(ConfigSystem._STORY_ID).First();
+            DTO_Chapters listed = Chapters.getAllByStoryId(ConfigSystem._STORY_ID).First();
             Assert.Equal("Chapter 2: Two", $"{listed.Numchap}: {listed.Title}");
             Assert.Equal("2 words", listed.WordCount);
             Assert.Equal(24, Stories.getFontSize());
