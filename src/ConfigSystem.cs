@@ -227,13 +227,8 @@ namespace StoriesApplication
 
 
         public static string[] getMarginPadding(string text)
-        {          
-
-            string[] marginComponents = text.Split(' ');
-
-
-
-            return marginComponents;
+        {
+            return text.Split(' ');
         }
 
         public static string CurrentDateTime()
@@ -777,9 +772,7 @@ namespace StoriesApplication
             Regex regex = new Regex(@"^Chương\s*\d+\s*[:\-]\s*", RegexOptions.IgnoreCase);
 
             // Thay thế phần đầu câu bằng chuỗi rỗng
-            string result = regex.Replace(input.Trim(), "");
-
-            return result;
+            return regex.Replace(input.Trim(), "");
         }
 
 

@@ -240,9 +240,8 @@ namespace StoriesApplication
         {
             try
             {
-                dynamic selectedItem = dgvMain.SelectedItem;
                 // Kiểm tra nếu selectedItem là DTO_Stories
-                if (selectedItem is DTO.DTO_Stories selectedStory)
+                if (dgvMain.SelectedItem is DTO.DTO_Stories selectedStory)
                 {
                     bool result = await this.Dispatcher.InvokeAsync(() => GUI.Message.fMessageYesNo.Show(this, $"Do you want to delete {selectedStory.Name}?"));
                     if (result)
@@ -290,9 +289,8 @@ namespace StoriesApplication
         {
             try
             {
-                dynamic selectedItem = dgvMain.SelectedItem;
                 // Kiểm tra nếu selectedItem là DTO_Stories
-                if (selectedItem is DTO.DTO_Stories selectedStory)
+                if (dgvMain.SelectedItem is DTO.DTO_Stories selectedStory)
                 {
                     // Tạo Window mới
                     ConfigSystem._STORY_ID = selectedStory.Id;
@@ -531,7 +529,7 @@ namespace StoriesApplication
                     }
                     break;
                 case Key.F12:
-                    bool? fConfigHome = new GUI.Children.fConfigHomePage
+                    new GUI.Children.fConfigHomePage
                     {
                         Owner = this,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner
@@ -722,9 +720,8 @@ namespace StoriesApplication
         {
             try
             {
-                dynamic selectedItem = dgvMain.SelectedItem;
                 // Kiểm tra nếu selectedItem là DTO_Stories
-                if (selectedItem is DTO.DTO_Stories selectedStory)
+                if (dgvMain.SelectedItem is DTO.DTO_Stories selectedStory)
                 {
                     ConfigSystem._STORY_ID = selectedStory.Id;
                     ConfigSystem._STORY_NAME = selectedStory.Name;
@@ -868,9 +865,8 @@ namespace StoriesApplication
         {
             try
             {
-                dynamic selectedItem = dgvMain.SelectedItem;
                 // Kiểm tra nếu selectedItem là DTO_Stories
-                if (selectedItem is DTO.DTO_Stories selectedStory)
+                if (dgvMain.SelectedItem is DTO.DTO_Stories selectedStory)
                 {
                     // Tạo Window mới
                     ConfigSystem._STORY_ID = selectedStory.Id;

@@ -284,8 +284,7 @@ namespace StoriesApplication.DAO
         {
             DataProvider.CONECTION_STRING = ConfigSystem._APP_HOST;
             string query = "SELECT COALESCE(SUM(wordcount), 0) AS total_words FROM chapters WHERE story_id = @story_id";
-            int result = ConfigSystem.ConvertStringToInt(DataProvider.ExecuteQuery(query, new object[] { ConfigSystem._STORY_ID }).Rows[0]["total_words"].ToString(), 0);
-            return result;
+            return ConfigSystem.ConvertStringToInt(DataProvider.ExecuteQuery(query, new object[] { ConfigSystem._STORY_ID }).Rows[0]["total_words"].ToString(), 0);
         }
 
         

@@ -62,8 +62,7 @@ namespace StoriesApplication.GUI.Children
                 // Spacing text that does not parse becomes 0, and that value is saved and applied to
                 // every chapter with the typed font size, which keeps the old size when it does not
                 // parse.
-                int numchap = ConfigSystem.ConvertStringToInt(txbNumchap.Text, 0);
-                ConfigSystem._PARAGRAPH_BOTTOM = numchap;
+                ConfigSystem._PARAGRAPH_BOTTOM = ConfigSystem.ConvertStringToInt(txbNumchap.Text, 0);
                 ConfigSystem._FONT_SIZE = ConfigSystem.ConvertStringToInt(txbFontsize.Text, (int)ConfigSystem._FONT_SIZE);
                 ConfigSystem.SaveConfig();
                 // Disabled so a second Enter cannot start another pass while this one runs.

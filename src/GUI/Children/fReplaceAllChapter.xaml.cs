@@ -42,11 +42,9 @@ namespace StoriesApplication.GUI.Children
         {
             if (e.Key == Key.Enter)
             {
-                string s = txbSearch.Text;
-                string r = txbReplace.Text;
                 // Stored in shared settings so the process dialog can read them.
-                ConfigSystem._SEARCH = s;
-                ConfigSystem._REPLACE = r;
+                ConfigSystem._SEARCH = txbSearch.Text;
+                ConfigSystem._REPLACE = txbReplace.Text;
 
                 // Hidden rather than closed so it can own the modal process dialog, then shown
                 // again only to close.
