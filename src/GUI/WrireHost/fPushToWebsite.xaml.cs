@@ -33,52 +33,27 @@ namespace StoriesApplication.GUI.WrireHost
                 {
                     // Both modes load the same list of website stories; only the action taken on Start
                     // differs.
-                    if (ConfigSystem._CLONE_PUSH_WEBSITE == "push")
+                    List<StoriesApplication.DTO.DTO_WriteStories> stories = DAO.WriteStories.GetAll();
+                    this.Dispatcher.Invoke(() =>
                     {
-                        List<StoriesApplication.DTO.DTO_WriteStories> stories = DAO.WriteStories.GetAll();
-                        this.Dispatcher.Invoke(() =>
+                        cmbStories.ItemsSource = null;
+                        cmbStories.Items.Clear();
+
+                        cmbStories.ItemsSource = stories;
+                        cmbStories.DisplayMemberPath = "Name";
+                        cmbStories.SelectedValuePath = "Id";
+
+                        // The website story whose name matches the local story is preselected.
+                        // Names must match exactly, including case.
+                        if (stories.Count > 0 && !string.IsNullOrEmpty(ConfigSystem._STORY_NAME))
                         {
-                            cmbStories.ItemsSource = null;
-                            cmbStories.Items.Clear();
-
-                            cmbStories.ItemsSource = stories;
-                            cmbStories.DisplayMemberPath = "Name";
-                            cmbStories.SelectedValuePath = "Id";
-
-                            // The website story whose name matches the local story is preselected.
-                            // Names must match exactly, including case.
-                            if (stories.Count > 0 && !string.IsNullOrEmpty(ConfigSystem._STORY_NAME))
+                            var selectedStory = stories.FirstOrDefault(s => s.Name == ConfigSystem._STORY_NAME);
+                            if (selectedStory != null)
                             {
-                                var selectedStory = stories.FirstOrDefault(s => s.Name == ConfigSystem._STORY_NAME);
-                                if (selectedStory != null)
-                                {
-                                    cmbStories.SelectedItem = selectedStory;
-                                }
+                                cmbStories.SelectedItem = selectedStory;
                             }
-                        });
-                    }
-                    else
-                    {
-                        List<StoriesApplication.DTO.DTO_WriteStories> stories = DAO.WriteStories.GetAll();
-                        this.Dispatcher.Invoke(() =>
-                        {
-                            cmbStories.ItemsSource = null;
-                            cmbStories.Items.Clear();
-
-                            cmbStories.ItemsSource = stories;
-                            cmbStories.DisplayMemberPath = "Name";
-                            cmbStories.SelectedValuePath = "Id";
-
-                            if (stories.Count > 0 && !string.IsNullOrEmpty(ConfigSystem._STORY_NAME))
-                            {
-                                var selectedStory = stories.FirstOrDefault(s => s.Name == ConfigSystem._STORY_NAME);
-                                if (selectedStory != null)
-                                {
-                                    cmbStories.SelectedItem = selectedStory;
-                                }
-                            }
-                        });
-                    }
+                        }
+                    });
                 }
                 catch (Exception ex)
                 {
