@@ -50,7 +50,7 @@ namespace StoriesApplication.GUI.Children
                         }
                         // A number up to the last chapter is inserted there and moves the chapters
                         // from that number on up by one.
-                        else if (numchap <= ConfigSystem._STORY_CHAPTER)
+                        else
                         {
                             ConfigSystem._INSERT_NEWCHAP = true;
 
